@@ -60,6 +60,7 @@ namespace HostTools
             ResumePublicRun = Config.Bind("Lobby", "ContinueLastPublicRun", false, "Save your public runs (the game only saves private ones) and continue the last one when you create a public server: after quitting to the menu, closing the game or a crash. One save slot, so it never fills the game's 10-save limit. A run that ended in a wipe is deleted by the game and starts fresh.");
             PublicVanillaMaps = Config.Bind("Lobby", "PublicVanillaMapsOnly", false, "In public lobbies, only play the game's own maps. Modded maps (Backrooms, Minecraft, Wesley's...) need every player to have the mod; random players don't, and the loading screen hangs. Private/friends lobbies keep all maps.");
             GhostLogEnabled = Config.Bind("Diagnostics", "Log", false, "Write a log of what Obrira Mod Menu does (loot top-ups, haul goal, errors) to BepInEx/ObriraModMenu-logs, for working out problems later. One file per game launch; the newest 8 are kept.");
+            RemoveOldSettings();
             Config.SettingChanged += (_, e) => GhostLog.SettingChanged(e.ChangedSetting);
             // Unpatch before PatchAll so that reloading the plugin does not apply every patch
             // twice.
