@@ -22,6 +22,7 @@ public class Commands
         Game.Boot(gameFolder);
         Chainloader.Initialize(gameFolder);
         Chainloader.Start();
+        Engine.Frame();
     }
 
     /// <summary>Runs one command; false once the game has quit.</summary>
