@@ -137,7 +137,12 @@ namespace UnityEngine
         }
 
         public static void Press(KeyCode key) => Input.down.Add(key);
-        public static void Click(string text) => Pending.Add(new Event { type = EventType.MouseUp, click = text, mousePosition = new Vector2(-1f, -1f) });
+        // A control drawn last frame whose whole text is the clicked text comes before one whose text starts with it.
+        public static void Click(string text) => Pending.Add(new Event
+        {
+            type = EventType.MouseUp, click = text, mousePosition = new Vector2(-1f, -1f),
+            exact = Drawn.Any(d => GUI.Words(d.Substring(d.IndexOf(": ") + 2)) == GUI.Words(text)),
+        });
         public static void Type(int field, string text) => Pending.Add(new Event { type = EventType.KeyDown, field = field, text = text });
         public static void Drag(float x, float y, float dx, float dy)
         {
@@ -354,6 +359,7 @@ namespace UnityEngine
     {
         bool used;
         internal string click, text;
+        internal bool exact;
         internal int field = -1;
         public static Event current { get; internal set; }
         public EventType rawType { get; internal set; }
@@ -467,11 +473,12 @@ namespace UnityEngine
         {
             Draw(enabled ? kind : kind + " (disabled)", text);
             var e = Event.current;
-            if (!enabled || e.type != EventType.MouseUp || e.click == null || !Words(text).StartsWith(Words(e.click), StringComparison.Ordinal)) return false;
+            if (!enabled || e.type != EventType.MouseUp || e.click == null
+                || !(e.exact ? Words(text) == Words(e.click) : Words(text).StartsWith(Words(e.click), StringComparison.Ordinal))) return false;
             e.Use();
             return true;
         }
-        static string Words(string s) => string.Join(" ", (s ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+        internal static string Words(string s) => string.Join(" ", (s ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style)
         {
