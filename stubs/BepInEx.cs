@@ -6,6 +6,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Runtime.Loader;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
@@ -86,12 +88,26 @@ namespace BepInEx.Bootstrap
             UnityEngine.Object.DontDestroyOnLoad(manager);
             var context = new AssemblyLoadContext("plugins " + ++loads);
             foreach (var dll in Directory.GetFiles(Paths.PluginPath, "*.dll").OrderBy(f => f, StringComparer.Ordinal))
-                foreach (var type in context.LoadFromAssemblyPath(dll).GetTypes())
+                foreach (var type in LoadFresh(context, dll).GetTypes())
                     if (typeof(BaseUnityPlugin).IsAssignableFrom(type) && !type.IsAbstract && type.GetCustomAttribute<BepInPlugin>() is BepInPlugin meta)
                     {
                         PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta };
                         manager.AddComponent(type);
                     }
+        }
+
+        // Harmony finds a patch method again by its module's version id, so each load gets an id
+        // of its own, as each launch of the game has a process of its own.
+        static Assembly LoadFresh(AssemblyLoadContext context, string dll)
+        {
+            var bytes = File.ReadAllBytes(dll);
+            using (var pe = new PEReader(new MemoryStream(bytes)))
+            {
+                var metadata = pe.GetMetadataReader();
+                var mvid = metadata.GetGuid(metadata.GetModuleDefinition().Mvid).ToByteArray();
+                Guid.NewGuid().ToByteArray().CopyTo(bytes, bytes.AsSpan().IndexOf(mvid));
+            }
+            return context.LoadFromStream(new MemoryStream(bytes));
         }
     }
 }
