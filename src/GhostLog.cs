@@ -51,6 +51,7 @@ namespace HostTools
         internal static void Init()
         {
             mainThread = System.Threading.Thread.CurrentThread.ManagedThreadId;
+            Listen();
         }
         // --- writing
 
@@ -106,6 +107,13 @@ namespace HostTools
             writer.WriteLine("# real time | t=game seconds | level | * | kind | details");
             writer.WriteLine("# Kinds: LEVEL LOOT HT (mod log line) WARN ERROR UNITY (game warnings/errors)");
             Cleanup(path);
+            Listen();
+        }
+
+        // The mod's and the game's lines are listened for from the start, so the first of them
+        // opens the file.
+        static void Listen()
+        {
             // Removing before adding keeps the handler attached once, however many times a part is
             // reopened.
             Application.logMessageReceived -= OnUnityLog;
