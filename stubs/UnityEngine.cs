@@ -56,7 +56,6 @@ namespace UnityEngine
             Engine.Send(component, "OnEnable");
             return component;
         }
-        public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
         public static GameObject Find(string name) => Live.OfType<GameObject>().FirstOrDefault(g => g.name == name);
 
@@ -83,8 +82,7 @@ namespace UnityEngine
         }
     }
 
-    public class Behaviour : Component { }
-    public class MonoBehaviour : Behaviour { }
+    public class MonoBehaviour : Component { }
     public class ScriptableObject : Object { }
 
     public class Transform : Component, IEnumerable<Transform>
