@@ -36,6 +36,7 @@ public class Commands
             case "": return true;
             case "key": Engine.Press(Enum.Parse<KeyCode>(rest, true)); break;
             case "click": Engine.Click(rest); break;
+            case "hover": Engine.Hover(rest); break;
             case "type":
                 var field = rest.Split(' ', 2);
                 Engine.Type(int.Parse(field[0]), field.Length > 1 ? field[1] : "");

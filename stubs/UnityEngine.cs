@@ -124,6 +124,7 @@ namespace UnityEngine
             InputUsed = true;
             var events = Pending.ToList();
             Pending.Clear();
+            GUI.hoverExact = GUI.hover != null && Whole(GUI.hover);
             events.Add(new Event { type = EventType.Repaint });
             foreach (var e in events)
             {
@@ -138,9 +139,11 @@ namespace UnityEngine
         // A control drawn last frame whose whole text is the clicked text comes before one whose text starts with it.
         public static void Click(string text) => Pending.Add(new Event
         {
-            type = EventType.MouseUp, click = text, mousePosition = new Vector2(-1f, -1f),
-            exact = Drawn.Any(d => GUI.Words(d.Substring(d.IndexOf(": ") + 2)) == GUI.Words(text)),
+            type = EventType.MouseUp, click = text, mousePosition = new Vector2(-1f, -1f), exact = Whole(text),
         });
+        static bool Whole(string text) => Drawn.Any(d => GUI.Words(d.Substring(d.IndexOf(": ") + 2)) == GUI.Words(text));
+        /// <summary>The mouse rests on the control matched as Click matches it, or on none for an empty text.</summary>
+        public static void Hover(string text) => GUI.hover = string.IsNullOrWhiteSpace(text) ? null : text;
         public static void Type(int field, string text) => Pending.Add(new Event { type = EventType.KeyDown, field = field, text = text });
         public static void Drag(float x, float y, float dx, float dy)
         {
@@ -430,14 +433,17 @@ namespace UnityEngine
         internal static readonly Dictionary<int, float> fill = new Dictionary<int, float>();   // a window's scroll view height, measured in Layout
         internal static int window = -1, fields;
         static int dragging = -1;
+        internal static string hover;   // the text of the control under the mouse, null when it is on none
+        internal static bool hoverExact, hoverTaken;
 
-        internal static void Reset() { moved.Clear(); fill.Clear(); dragging = -1; }
+        internal static void Reset() { moved.Clear(); fill.Clear(); dragging = -1; hover = null; }
 
         // One pass: every behaviour's OnGUI, each followed by the windows it opened, as Unity runs them.
         internal static void Pass(Event e, List<MonoBehaviour> behaviours)
         {
             Event.current = e;
             fields = 0;
+            hoverTaken = false;
             if (e.type == EventType.Repaint) record = new List<string>();
             foreach (var b in behaviours)
             {
@@ -445,6 +451,7 @@ namespace UnityEngine
                 enabled = true;
                 color = backgroundColor = contentColor = Color.white;
                 GUILayout.Begin(0f, 0f, Screen.width);
+                tooltip = null;
                 Engine.Send(b, "OnGUI");
                 var opened = windows.ToList();
                 windows.Clear();
@@ -454,6 +461,7 @@ namespace UnityEngine
                     string bg = w.style?.normal.background is Texture2D t ? $"  [background #{ColorUtility.ToHtmlStringRGB(t.GetPixel(0, t.height - 1))}]" : "";
                     Draw("window", $"at {w.rect.x:0},{w.rect.y:0} size {w.rect.width:0}x{w.rect.height:0}: {w.title}{bg}");
                     GUILayout.Begin(6f, 20f, w.rect.width - 12f);
+                    tooltip = null;
                     w.func(w.id);
                     if (e.rawType == EventType.Layout) fill[w.id] = Math.Max(0f, w.rect.height - 20f - (GUILayout.Used - GUILayout.scrollUsed));
                     window = -1;
@@ -471,10 +479,19 @@ namespace UnityEngine
         {
             Draw(enabled ? kind : kind + " (disabled)", text);
             var e = Event.current;
-            if (!enabled || e.type != EventType.MouseUp || e.click == null
-                || !(e.exact ? Words(text) == Words(e.click) : Words(text).StartsWith(Words(e.click), StringComparison.Ordinal))) return false;
+            if (!enabled || e.type != EventType.MouseUp || e.click == null || !Matches(text, e.click, e.exact)) return false;
             e.Use();
             return true;
+        }
+        static bool Matches(string text, string wanted, bool exact) =>
+            exact ? Words(text) == Words(wanted) : Words(text).StartsWith(Words(wanted), StringComparison.Ordinal);
+
+        // The first control the mouse is on sets GUI.tooltip to its tip as it is drawn, as in Unity.
+        internal static void Hovered(GUIContent content)
+        {
+            if (hover == null || hoverTaken || !Matches(content.text, hover, hoverExact)) return;
+            hoverTaken = true;
+            if (!string.IsNullOrEmpty(content.tooltip)) tooltip = content.tooltip;
         }
         internal static string Words(string s) => string.Join(" ", (s ?? "").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
 
@@ -576,6 +593,7 @@ namespace UnityEngine
         public static void Label(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             Place(content.text, options);
+            GUI.Hovered(content);
             GUI.Draw("label", content.text);
         }
 
@@ -585,12 +603,14 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options)
         {
             Place(content.text, options);
+            GUI.Hovered(content);
             return GUI.Clicked("button", content.text);
         }
 
         public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options)
         {
             Place(content.text, options);
+            GUI.Hovered(content);
             return GUI.Clicked(value ? "toggle [x]" : "toggle [ ]", content.text) ? !value : value;
         }
 

@@ -20,8 +20,11 @@ namespace HostTools.Tests
             string locked = game.Do("click Bots", "screen");
             Assert.Contains("label: Bots isn't in this version", locked);
             Assert.Contains("label: Get it on my Patreon: " + UiMetrics.Label, locked);
+            Assert.Contains("label: Not in this version. Get it on my Patreon: " + UiMetrics.Label, game.Do("hover Bots", "screen"));
+            Assert.Contains("label: 60s countdown once enough players are in.", game.Do("click Lobby", "click + Starting", "hover Auto-start", "screen"));
+            Assert.Contains("label: Hover a setting for details.", game.Do("hover", "click - Starting", "screen"));
 
-            game.Do("click Lobby", "click + Welcome", "type 0 Hi {name}", "click Save");
+            game.Do("click + Welcome", "type 0 Hi {name}", "click Save");
             Assert.Contains("box: [" + UiMetrics.ModName + "] Welcome message saved", game.Screen);
             Assert.DoesNotContain("box:", game.Do("wait 5", "screen"));
 
