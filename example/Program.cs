@@ -54,8 +54,10 @@ public class Commands
                 break;
             case "set": Set(rest); break;
             case "create":
+            case "load":
                 var page = Game.OpenCreatePage();
                 Engine.Frame();
+                if (words[0] == "load") { var pick = rest.Split(' ', 2); page.saveFileName = pick[0]; rest = pick.Length > 1 ? pick[1] : ""; }
                 if (rest.Length > 0) page.menuTextInput.textCurrent = rest;
                 page.ButtonConfirm();
                 break;

@@ -101,7 +101,7 @@ namespace HostTools
                 ? FilePrefix + stamp + ".log"
                 : FilePrefix + stamp + "-part" + part + ".log");
             writer = new StreamWriter(path, true, new UTF8Encoding(false), 64 * 1024);
-            bytes = 0;
+            bytes = writer.BaseStream.Length;
             writer.WriteLine("# " + UiMetrics.ModName + " log, " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + ". Game " + Application.version + ", Unity " + Application.unityVersion + ".");
             writer.WriteLine("# " + UiMetrics.Byline + "  -  " + UiMetrics.Label);
             writer.WriteLine("# real time | t=game seconds | level | * | kind | details");

@@ -71,7 +71,7 @@ namespace HostTools
                     // fixed save.
                     __instance.saveFileName = null;   // once this lobby is built, back to the player's own name
                 }
-                else if (!string.IsNullOrEmpty(__instance.menuTextInput?.textCurrent))
+                else if (__instance.saveFileName == null && !string.IsNullOrEmpty(__instance.menuTextInput?.textCurrent))
                     StatsManager.instance.saveFileCurrent = SaveName;
             }
         }

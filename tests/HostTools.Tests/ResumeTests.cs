@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace HostTools.Tests
@@ -39,10 +40,16 @@ namespace HostTools.Tests
         }
 
         [Fact]
-        public void PrivateRunsAndTheSettingOffLeaveTheFixedSaveAlone()
+        public void PrivateRunsOwnSavesAndTheSettingOffLeaveTheFixedSaveAlone()
         {
             using var game = new Launch(Resume);
             game.Do("host");
+            GreetingTests.StartRun(game);
+            Assert.DoesNotContain("Resume", game.Do("complete"));
+            Assert.False(FixedSave(game));
+
+            // a public server from the player's own save stays on that save
+            game.Do("disconnect", "load " + Regex.Match(game.Printed, @"saved (\S+)").Groups[1].Value + " Bob");
             GreetingTests.StartRun(game);
             Assert.DoesNotContain("Resume", game.Do("complete"));
             Assert.False(FixedSave(game));
