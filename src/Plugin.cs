@@ -26,7 +26,7 @@ namespace HostTools
         internal static string ConfigDir;
         internal static ConfigFile Cfg;
 
-        internal static ConfigEntry<bool> WelcomeEnabled, AutoStartEnabled, GhostLogEnabled;
+        internal static ConfigEntry<bool> WelcomeEnabled, AutoStartEnabled, DiagnosticLogEnabled;
         internal static ConfigEntry<string> WelcomeMessage, LobbyNameStyle, LastLobbyName;
         internal static ConfigEntry<int> AutoStartMinPlayers, AutoStartSeconds, MaxPlayers;
         internal static ConfigEntry<bool> ResumePublicRun, PublicVanillaMaps;
@@ -39,9 +39,9 @@ namespace HostTools
             Log = Logger;
             ConfigDir = Paths.ConfigPath;
             Cfg = Config;
-            GhostLog.Init();
+            DiagnosticLog.Init();
             // Every setting is bound before the SettingChanged handler below is attached, so
-            // binding these defaults never reaches GhostLog.SettingChanged.
+            // binding these defaults never reaches DiagnosticLog.SettingChanged.
             WelcomeEnabled   = Config.Bind("Welcome", "Enabled", false, "Your character greets players in chat when they join.");
             WelcomeMessage   = Config.Bind("Welcome", "Message", "We have a new player that just joined, welcome {name}!", "What to say. {name} = the player's name.");
             LobbyNameStyle   = Config.Bind("LobbyName", "Style", "{name}", "Applied when you create a public lobby. {name} = what you typed, e.g. \"[EN] {name} | chill\". (The game's server doesn't allow renaming a lobby after it's created.)");
@@ -59,9 +59,9 @@ namespace HostTools
             MaxPlayers = Config.Bind("Lobby", "MaxPlayers", 0, "Max players for lobbies you host, public ones included (game limit 20). 0 = use MorePlayers' setting, or 10 without it.");
             ResumePublicRun = Config.Bind("Lobby", "ContinueLastPublicRun", false, "Save your public runs (the game only saves private ones) and continue the last one when you create a public server: after quitting to the menu, closing the game or a crash. One save slot, so it never fills the game's 10-save limit. A run that ended in a wipe is deleted by the game and starts fresh.");
             PublicVanillaMaps = Config.Bind("Lobby", "PublicVanillaMapsOnly", false, "In public lobbies, only play the game's own maps. Modded maps (Backrooms, Minecraft, Wesley's...) need every player to have the mod; random players don't, and the loading screen hangs. Private/friends lobbies keep all maps.");
-            GhostLogEnabled = Config.Bind("Diagnostics", "Log", false, "Write a log of what Obrira Mod Menu does (loot top-ups, haul goal, errors) to BepInEx/ObriraModMenu-logs, for working out problems later. One file per game launch; the newest 8 are kept.");
+            DiagnosticLogEnabled = Config.Bind("Diagnostics", "Log", false, "Write a log of what Obrira Mod Menu does (loot top-ups, haul goal, errors) to BepInEx/ObriraModMenu-logs, for working out problems later. One file per game launch; the newest 8 are kept.");
             RemoveOldSettings();
-            Config.SettingChanged += (_, e) => GhostLog.SettingChanged(e.ChangedSetting);
+            Config.SettingChanged += (_, e) => DiagnosticLog.SettingChanged(e.ChangedSetting);
             // Unpatch before PatchAll so that reloading the plugin does not apply every patch
             // twice.
             Harmony.UnpatchID(Guid);

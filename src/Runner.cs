@@ -52,7 +52,7 @@ namespace HostTools
         void OnEnable() { }
 
         // quit, scene change or reload: save the window and close the log
-        void OnDestroy() { Panel.Save(); GhostLog.World("LOG", "closing (game quitting or mod reloaded)"); GhostLog.Close(); }
+        void OnDestroy() { Panel.Save(); DiagnosticLog.World("LOG", "closing (game quitting or mod reloaded)"); DiagnosticLog.Close(); }
 
         void Update()
         {
@@ -71,7 +71,7 @@ namespace HostTools
                 messages.Clear();
             }
             Panel.Update();
-            GhostLog.Tick();
+            DiagnosticLog.Tick();
             var drawWhenFirstSeen = UiMetrics.Ready;
             // The panel and log run for everyone. The announcer and auto-start run only for the
             // host.

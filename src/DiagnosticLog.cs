@@ -15,7 +15,7 @@ namespace HostTools
     // line of a flood goes through with an "(xN in the last while)" count, the
     // rest collapse until a period with no traffic. Files are capped and the 8
     // newest are kept.
-    internal static class GhostLog
+    internal static class DiagnosticLog
     {
         const int KeepFiles = 8;
         // One file never grows past this: when it gets that big the file is
@@ -39,7 +39,7 @@ namespace HostTools
 
         internal static bool On
         {
-            get { return !broken && Plugin.GhostLogEnabled != null && Plugin.GhostLogEnabled.Value; }
+            get { return !broken && Plugin.DiagnosticLogEnabled != null && Plugin.DiagnosticLogEnabled.Value; }
         }
 
         // One line from anywhere in the mod, under the given kind.
