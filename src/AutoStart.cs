@@ -58,7 +58,7 @@ namespace HostTools
                 startAt = Time.time + 1.5f;
                 nextAnnounce = 0f;
                 forPlayers = false;
-                Plugin.Log.LogInfo((object)"New lobby: starting the run right away");
+                Plugin.Log.LogInfo("New lobby: starting the run right away");
                 return;
             }
             bool enough = PhotonNetwork.CurrentRoom.PlayerCount >= Plugin.AutoStartMinPlayers.Value;

@@ -70,12 +70,12 @@ namespace HostTools
                     .Append(" | ").Append((who ?? "?").PadRight(8))
                     .Append(" | ").Append(kind.PadRight(8))
                     .Append(" | ").Append(text);
-                string out_ = line.ToString();
-                writer.WriteLine(out_);
+                string formatted = line.ToString();
+                writer.WriteLine(formatted);
                 // The count uses string length plus two for the line ending, so it tracks
                 // characters, not exact UTF-8 bytes. Multi-byte text makes the file larger than
                 // counted.
-                bytes += out_.Length + 2;
+                bytes += formatted.Length + 2;
                 if (bytes > MaxFileBytes)
                 {
                     // part is raised before closing, so the next Write opens "-partN" with the
@@ -127,7 +127,7 @@ namespace HostTools
 
         static void Cleanup(string current)
         {
-            foreach (var f in new DirectoryInfo(Folder).GetFiles("hosttools-*.log")
+            foreach (var f in new DirectoryInfo(Folder).GetFiles(FilePrefix + "*.log")
                 .Where(f => f.FullName != current)
                 .OrderByDescending(f => f.LastWriteTimeUtc)
                 .Skip(KeepFiles - 1))

@@ -20,7 +20,6 @@ namespace HostTools
         /// it and remove patches left by an earlier load.
         /// </summary>
         public const string Guid = "repo.hosttools";
-        const bool On = false;
 
         internal static ManualLogSource Log;
         internal static string ConfigDir;
